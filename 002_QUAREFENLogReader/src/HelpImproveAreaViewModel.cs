@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web;
+using QUAREFEN.Core.Client;
+using QUAREFEN.Core.Client.Area;
+using QUAREFEN.LogReader.Properties;
+
+namespace QUAREFEN.LogReader
+{
+	/// <summary>
+	/// The feedback step. It loads the chosen log, anonymizes it if an anonymizer was passed in,
+	/// and posts it along with the user's comment.
+	/// </summary>
+	internal class HelpImproveAreaViewModel : WizardStepAreaViewModel
+	{
+		private string file;
+		private IAnonymizer anonymizer;
+		private string text;
+		private string message;
+		private string comment;
+
+		public ActionCommand BackCommand { get; }
+
+		public ActionCommand SubmitCommand { get; }
+
+		public string Text
+		{
+			get => text;
+			set
+			{
+				if (Equals(text, value))
+					return;
+				text = value;
+				RaisePropertyChanged();
+			}
+		}
+
+		public string Comment
+		{
+			get => comment;
+			set
+			{
+				if (Equals(comment, value))
+					return;
+				comment = value;
+				RaisePropertyChanged();
+			}
+		}
+
+		public string Message
+		{
+			get => message;
+			private set
+			{
+				if (Equals(message, value))
+					return;
+				message = value;
+				RaisePropertyChanged();
+			}
+		}
+
+		public HelpImproveAreaViewModel()
+		{
+			BackCommand = new ActionCommand(Back);
+			SubmitCommand = new ActionCommand(Submit);
+			Text = Resources.ReadingFile;
+		}
+
+		public override Uri GetResources()
+		{
+			return PackUri.Create(this, "/HelpImproveArea/HelpImproveAreaView.xaml");
+		}
+
+		public override void OnActivate(WizardParameter parameter)
+		{
+			base.OnActivate(parameter);
+			// The Anonymizer parameter may be absent, in which case the text is sent unchanged.
+			file = parameter.Get<string>("Path");
+			anonymizer = parameter.Get<IAnonymizer>("Anonymizer");
+			// The file is read on a worker task so that large logs do not block the UI.
+			Task.Factory.StartNew(ReadFile);
+		}
+
+		private void ReadFile()
+		{
+			var f = File.ReadAllText(file);
+			if (anonymizer == null)
+			{
+				Text = f;
+				return;
+			}
+			// Shows a progress text while anonymization runs. The result then replaces it.
+			Text = Resources.AnonymizeFile;
+			Text = anonymizer.Anonymize(f);
+		}
+
+		private void Back()
+		{
+			GoToPreviousStep(WizardParameter.Create().Add("Path", file));
+		}
+
+		/// <summary>
+		/// An async void command handler, so exceptions from the request are not returned to the
+		/// caller.
+		/// </summary>
+		private async void Submit()
+		{
+			using (var client = new HttpClient())
+			{
+				// The comment goes URL-encoded in the query string, and the log text goes in the
+				// body.
+				var response = await client.PostAsync($"https://feedback.example/Feedback/Submit?comment={HttpUtility.UrlEncode(Comment)}",
+					new StringContent(Text));
+				var content = await response.Content.ReadAsStringAsync();
+				// The service replies "OK" on success. Any other reply body is shown to the user
+				// as it is.
+				if (content == "OK")
+					Message = Resources.SubmitSuccessfull;
+				else
+					Message = content;
+			}
+		}
+	}
+}
