@@ -24,7 +24,7 @@ namespace QUAREFEN.LogReader.Models
 		/// and its message starts with nextMessage, both case-insensitive; a null filter accepts
 		/// any value.
 		/// </summary>
-		public static CreatableResult Receive(this MailLine line, string sessionId, string nextCommand, string nextMessage = null, bool decode = false)
+		public static CreatableResult Receive(this MailLine line, string sessionId, string nextCommand = null, string nextMessage = null, bool decode = false)
 		{
 			if (line == null || line.SessionId != sessionId) return CreatableResult.False();
 
@@ -55,7 +55,7 @@ namespace QUAREFEN.LogReader.Models
 			return CreatableResult.True(p => new ReceiveEntry(p, line, command, message));
 		}
 
-		public static CreatableResult ReceiveSmtp(this SmtpLine line, string sessionId, string nextCommand, string nextMessage = null, bool decode = false)
+		public static CreatableResult ReceiveSmtp(this SmtpLine line, string sessionId, string nextCommand = null, string nextMessage = null, bool decode = false)
 		{
 			if (line == null || line.SessionId != sessionId) return CreatableResult.False();
 
@@ -87,7 +87,7 @@ namespace QUAREFEN.LogReader.Models
 			return CreatableResult.True(p => new ReceiveEntry(p, line, command, message));
 		}
 
-		public static CreatableResult ReceiveImap(this ImapLine line, string sessionId, string nextCommand, string nextMessage = null)
+		public static CreatableResult ReceiveImap(this ImapLine line, string sessionId, string nextCommand = null, string nextMessage = null)
 		{
 			if (line == null || line.SessionId != sessionId) return CreatableResult.False();
 

@@ -21,7 +21,7 @@ namespace QUAREFEN.LogReader.Models
 		/// </summary>
 		public static readonly Regex SentImapRegex = new Regex("^SENT:\\s(?<commandId>[\\w\\*]+)\\s(?<status>\\w+)(\\sUID)?\\s(?<command>\\w+)(\\s(?<message>.*))?$", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
-		public static CreatableResult Sent(this MailLine line, string sessionId, string nextCommand, string nextMessage = null, bool decode = false)
+		public static CreatableResult Sent(this MailLine line, string sessionId, string nextCommand = null, string nextMessage = null, bool decode = false)
 		{
 			if (line == null || line.SessionId != sessionId) return CreatableResult.False();
 
@@ -42,7 +42,7 @@ namespace QUAREFEN.LogReader.Models
 			return CreatableResult.True(p => new SentEntry(p, line, command));
 		}
 
-		public static CreatableResult SentSmtp(this SmtpLine line, string sessionId, string nextCommand, string nextMessage = null, bool decode = false)
+		public static CreatableResult SentSmtp(this SmtpLine line, string sessionId, string nextCommand = null, string nextMessage = null, bool decode = false)
 		{
 			if (line == null || line.SessionId != sessionId) return CreatableResult.False();
 

@@ -4,7 +4,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using QUAREFEN.Core;
 
-using QUAREFEN.LogReader.Analyzers;
 
 namespace QUAREFEN.LogReader.Models
 {

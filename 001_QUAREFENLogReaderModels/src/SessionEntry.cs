@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using QUAREFEN.Core;
 
-using QUAREFEN.LogReader.Analyzers;
-using QUAREFEN.LogReader.Module;
 
 namespace QUAREFEN.LogReader.Models
 {

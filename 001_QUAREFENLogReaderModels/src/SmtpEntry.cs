@@ -4,7 +4,6 @@ using System.Linq;
 
 using QUAREFEN.Core;
 
-using QUAREFEN.LogReader.Analyzers;
 
 namespace QUAREFEN.LogReader.Models
 {

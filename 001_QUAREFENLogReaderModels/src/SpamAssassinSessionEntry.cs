@@ -3,8 +3,6 @@ using System.Linq;
 
 using QUAREFEN.Core;
 
-using QUAREFEN.LogReader.Analyzers;
-using QUAREFEN.LogReader.Module;
 using QUAREFEN.LogReader.Models;
 
 namespace QUAREFEN.LogReader.Models

@@ -17,7 +17,7 @@ namespace QUAREFEN.LogReader
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			base.OnStartup(e);
-			DefaultSettings.SetDefault("Settings.xml", Resources.Settings);
+			DefaultSettings.SetDefault("Settings.xml", QUAREFEN.LogReader.Properties.Resources.Settings);
 			WindowManager
 				.CreateMain<DefaultWindow, AreaWindowViewModel>()
 				.WithDependencyInjection()

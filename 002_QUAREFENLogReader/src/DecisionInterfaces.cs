@@ -32,7 +32,8 @@ namespace QUAREFEN.LogReader
         /// If not true, the decision will stop here returning.
         /// </summary>
         /// <param name="conditions">Gets or sets conditions.</param>
-        void Require(params Func<TInput, TOutput>[] conditions);
+        /// <returns>Returns these commands, so that calls chain.</returns>
+        IDecisionCommands<TInput, TOutput> Require(params Func<TInput, TOutput>[] conditions);
 
         /// <summary>
         /// Decide for an result. If a valid result is found, the quuee will be finished and this result will be returned.
@@ -44,7 +45,8 @@ namespace QUAREFEN.LogReader
         /// Ignore the result in all cases.
         /// </summary>
         /// <param name="conditions">Gets or sets conditions.</param>
-        void Optional(params Func<TInput, TOutput>[] conditions);
+        /// <returns>Returns these commands, so that calls chain.</returns>
+        IDecisionCommands<TInput, TOutput> Optional(params Func<TInput, TOutput>[] conditions);
 
         /// <summary>
         /// Define a loop running until condition is valid.

@@ -39,10 +39,11 @@ namespace QUAREFEN.LogReader
 		/// <summary>
 		/// Each condition becomes its own decision and must succeed in sequence.
 		/// </summary>
-		public void Require(params Func<TInput, TOutput>[] conditions)
+		public IDecisionCommands<TInput, TOutput> Require(params Func<TInput, TOutput>[] conditions)
 		{
 			foreach (var condition in conditions)
 				decisions.Add(new DecisionRequire<TInput, TOutput>(condition));
+			return this;
 		}
 
 		/// <summary>
@@ -56,10 +57,11 @@ namespace QUAREFEN.LogReader
 		/// <summary>
 		/// Each condition becomes a separate optional step.
 		/// </summary>
-		public void Optional(params Func<TInput, TOutput>[] conditions)
+		public IDecisionCommands<TInput, TOutput> Optional(params Func<TInput, TOutput>[] conditions)
 		{
 			foreach (var condition in conditions)
 				decisions.Add(new DecisionOptional<TInput, TOutput>(condition));
+			return this;
 		}
 
 		public void While(Func<TInput, TOutput> condition, params Action<IDecisionCommands<TInput, TOutput>>[] actions)
@@ -126,10 +128,11 @@ namespace QUAREFEN.LogReader
 				this.index = 0;
 			}
 
-			public void Require(params Func<TInput, TOutput>[] conditions)
+			public IDecisionCommands<TInput, TOutput> Require(params Func<TInput, TOutput>[] conditions)
 			{
 				foreach (var condition in conditions)
 					queue.decisions.Insert(this.index++, new DecisionRequire<TInput, TOutput>(condition));
+				return this;
 			}
 
 			public void Decide(params Func<TInput, TOutput>[] conditions)
@@ -137,10 +140,11 @@ namespace QUAREFEN.LogReader
 				queue.decisions.Insert(this.index++, new DecisionAny<TInput, TOutput>(conditions));
 			}
 
-			public void Optional(params Func<TInput, TOutput>[] conditions)
+			public IDecisionCommands<TInput, TOutput> Optional(params Func<TInput, TOutput>[] conditions)
 			{
 				foreach (var condition in conditions)
 					queue.decisions.Insert(this.index++, new DecisionOptional<TInput, TOutput>(condition));
+				return this;
 			}
 
 			public void While(Func<TInput, TOutput> condition, params Action<IDecisionCommands<TInput, TOutput>>[] actions)
