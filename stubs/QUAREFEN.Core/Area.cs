@@ -46,9 +46,9 @@ namespace QUAREFEN.Core.Client.Area
 	{
 		readonly DependencyResolver resolver;
 
-		public AreaReader(DependencyResolver resolver)
+		public AreaReader(IDependencyResolver resolver)
 		{
-			this.resolver = resolver;
+			this.resolver = (DependencyResolver)resolver;
 		}
 
 		XElement Settings => XElement.Parse(DefaultSettings.Get("Settings.xml"));

@@ -14,7 +14,7 @@ namespace QUAREFEN.LogReader.Tests
 		/// <summary>
 		/// The real window and message box are WPF, so the tests bind these instead.
 		/// </summary>
-		class TestWindow : IWindow
+		internal class TestWindow : IWindow
 		{
 			public static readonly List<Uri> Resources = new List<Uri>();
 
