@@ -111,7 +111,7 @@ namespace QUAREFEN.LogReader
 			{
 				// The comment goes URL-encoded in the query string, and the log text goes in the
 				// body.
-				var response = await client.PostAsync($"https://feedback.example/Feedback/Submit?comment={HttpUtility.UrlEncode(Comment)}",
+				var response = await client.PostAsync($"{Settings.Default.FeedbackUrl}?comment={HttpUtility.UrlEncode(Comment)}",
 					new StringContent(Text));
 				var content = await response.Content.ReadAsStringAsync();
 				// The service replies "OK" on success. Any other reply body is shown to the user

@@ -12,5 +12,14 @@ namespace QUAREFEN.LogReader.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://feedback.example/Feedback/Submit")]
+        public string FeedbackUrl {
+            get {
+                return ((string)(this["FeedbackUrl"]));
+            }
+        }
     }
 }

@@ -30,14 +30,9 @@ namespace QUAREFEN.LogReader
 
         private string ReplaceIps(string content)
         {
-            foreach (Match match in IpRegex.Matches(content))
-            {
-                var ip = match.Value;
-                var anonymousIp = this.GetAnonymousIp(ip);
-                content = content.Replace(ip, anonymousIp);
-            }
-
-            return content;
+            // Each match is replaced where it stands, so an address inside a longer one (1.2.3.4 in
+            // 11.2.3.45) is not replaced there.
+            return IpRegex.Replace(content, match => this.GetAnonymousIp(match.Value));
         }
 
         private string GetAnonymousIp(string ip)
