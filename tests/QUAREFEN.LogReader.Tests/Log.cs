@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -28,15 +29,24 @@ namespace QUAREFEN.LogReader.Tests
 		/// <summary>
 		/// The root entries of the log once the reader has closed.
 		/// </summary>
-		public static RootEntry[] Read(params string[] lines)
+		public static RootEntry[] Read(params string[] lines) => ReadList(lines).Entries.Cast<RootEntry>().ToArray();
+
+		public static EntryList ReadList(params string[] lines)
 		{
 			LanguageReader reader = new Language().GetReader(Write(lines), 5000);
 			var closed = new ManualResetEventSlim();
 			reader.Closed += (sender, args) => closed.Set();
 			EntryList list = reader.Read();
 			Assert(closed.Wait(TimeSpan.FromSeconds(20)));
-			return list.Entries.Cast<RootEntry>().ToArray();
+			return list;
 		}
+
+		/// <summary>
+		/// The entry and all entries below it.
+		/// </summary>
+		public static IEnumerable<Entry> Tree(Entry entry) => new[] { entry }.Concat(entry.Entries.SelectMany(Tree));
+
+		public static string[] Messages(Entry entry) => Tree(entry).OfType<UndefinedEntry>().SelectMany(x => x.Lines).Select(x => x.Message).ToArray();
 
 		public static string Summary(RootEntry entry) => string.Join(", ", entry.Summarize.Select(x => $"{(SummarizeWeight)x.Weight} {x.Text}"));
 
@@ -46,49 +56,45 @@ namespace QUAREFEN.LogReader.Tests
 				throw new TimeoutException("The reader did not close.");
 		}
 
-		/// <summary>
-		/// A session that receives one mail from a@example.com to b@example.com.
-		/// </summary>
-		public static string[] ReceivedMail(string session, string ip, params string[] afterMailFrom)
-		{
-			string S(string message) => Line("SMTPD", session, message, ip);
-			return new[]
-			{
-				Tcp($"TCP - {ip} connected to 10.0.0.2:25."),
-				Debug($"Creating session {session}"),
-				Debug($"TCP connection started for session {session}"),
-				S("SENT: 220 mail.example ESMTP"),
-				S("RECEIVED: EHLO client.example"),
-				S("SENT: 250-mail.example[nl]250 HELP"),
-				S("RECEIVED: MAIL FROM:<a@example.com>"),
-				Debug("Spam test: SpamTestHeloHost, {client.example, }."),
-				Debug("Total spam score: 0"),
-			}.Concat(afterMailFrom).Concat(new[]
-			{
-				S("RECEIVED: QUIT"),
-				S("SENT: 221 goodbye"),
-				Debug($"Ending session {session}"),
-			}).ToArray();
-		}
+		public static string Smtp(string message) => Line("SMTPD", "12", message);
 
 		/// <summary>
-		/// The part of a received mail from the reply to MAIL FROM to the reply to DATA.
+		/// Session 12 from 10.0.0.1: its connect and start lines, the dialogue and, unless left open, its end line.
 		/// </summary>
-		public static string[] Accepted(string session, string ip, string dataReply)
+		public static string[] Session(IEnumerable<string> dialogue, bool end = true) => new[]
 		{
-			string S(string message) => Line("SMTPD", session, message, ip);
-			return new[]
-			{
-				S("SENT: 250 OK"),
-				S("RECEIVED: RCPT TO:<b@example.com>"),
-				S("SENT: 250 OK"),
-				S("RECEIVED: DATA"),
-				S("SENT: 354 OK, send."),
-				Debug("Adding task AsynchronousTask to work queue Asynchronous task queue"),
-				Debug("Executing task AsynchronousTask in work queue Asynchronous task queue"),
-			}.Concat(dataReply == "250"
-				? new[] { Debug("Saving message: {1.eml}"), S("SENT: 250 Queued (0.1 seconds)") }
-				: new[] { S("SENT: 554 Rejected"), Debug("hMailServer SpamProtection rejected RCPT"), Debug("Deleting message file.") }).ToArray();
-		}
+			Tcp("TCP - 10.0.0.1 connected to 10.0.0.2:25."),
+			Debug("Creating session 12"),
+			Debug("TCP connection started for session 12"),
+		}.Concat(dialogue).Concat(end ? new[] { Debug("Ending session 12") } : new string[0]).ToArray();
+
+		/// <summary>
+		/// An SMTP session 12 that receives one mail from a@example.com, then quits.
+		/// </summary>
+		public static string[] ReceivedMail(params string[] afterMailFrom) => Session(new[]
+		{
+			Smtp("SENT: 220 mail.example ESMTP"),
+			Smtp("RECEIVED: EHLO client.example"),
+			Smtp("SENT: 250-mail.example[nl]250 HELP"),
+			Smtp("RECEIVED: MAIL FROM:<a@example.com>"),
+			Debug("Spam test: SpamTestHeloHost, {client.example, }."),
+			Debug("Total spam score: 0"),
+		}.Concat(afterMailFrom).Concat(new[] { Smtp("RECEIVED: QUIT"), Smtp("SENT: 221 goodbye") }));
+
+		/// <summary>
+		/// The part of a received mail to b@example.com from the reply to MAIL FROM to the reply to DATA.
+		/// </summary>
+		public static string[] Accepted(string dataReply) => new[]
+		{
+			Smtp("SENT: 250 OK"),
+			Smtp("RECEIVED: RCPT TO:<b@example.com>"),
+			Smtp("SENT: 250 OK"),
+			Smtp("RECEIVED: DATA"),
+			Smtp("SENT: 354 OK, send."),
+			Debug("Adding task AsynchronousTask to work queue Asynchronous task queue"),
+			Debug("Executing task AsynchronousTask in work queue Asynchronous task queue"),
+		}.Concat(dataReply == "250"
+			? new[] { Debug("Saving message: {1.eml}"), Smtp("SENT: 250 Queued (0.1 seconds)") }
+			: new[] { Smtp("SENT: 554 Rejected"), Debug("hMailServer SpamProtection rejected RCPT"), Debug("Deleting message file.") }).ToArray();
 	}
 }

@@ -8,7 +8,7 @@ namespace QUAREFEN.LogReader.Tests
 		[Fact]
 		public void ParsesSessionBlockedConnectionAndUnmatchedLine()
 		{
-			var roots = Log.Read(Log.ReceivedMail("12", "10.0.0.1", Log.Accepted("12", "10.0.0.1", "250"))
+			var roots = Log.Read(Log.ReceivedMail(Log.Accepted("250"))
 				.Concat(new[]
 				{
 					Log.Tcp("TCP - 10.0.0.9 connected to 10.0.0.2:25."),

@@ -50,7 +50,7 @@ namespace QUAREFEN.LogReader.Tests
 		public void ReadableFileFillsEntries()
 		{
 			var show = Resolver().Get<ShowFileAreaViewModel>();
-			string path = Log.Write(Log.ReceivedMail("12", "10.0.0.1", Log.Accepted("12", "10.0.0.1", "250")));
+			string path = Log.Write(Log.ReceivedMail(Log.Accepted("250")));
 
 			show.OnActivate(WizardParameter.Create().Add("Path", path));
 
