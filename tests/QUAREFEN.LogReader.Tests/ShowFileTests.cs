@@ -18,7 +18,9 @@ namespace QUAREFEN.LogReader.Tests
 		{
 			public static readonly List<Uri> Resources = new List<Uri>();
 
-			public string Title { get; set; }
+			public static string LastTitle;
+
+			public string Title { get => LastTitle; set => LastTitle = value; }
 
 			public void AddResource(Uri uri) => Resources.Add(uri);
 		}
@@ -50,9 +52,15 @@ namespace QUAREFEN.LogReader.Tests
 		public void ReadableFileFillsEntries()
 		{
 			var show = Resolver().Get<ShowFileAreaViewModel>();
-			string path = Log.Write(Log.ReceivedMail(Log.Accepted("250")));
+			// Without a UI dispatcher, entries added before Open subscribes would not reach the view,
+			// so the first 5000 lines, one batch, hold no root entry.
+			string[] waiting = Enumerable.Repeat(Log.Tcp("TCP - 10.0.0.1 connected to 10.0.0.2:25."), 5000).ToArray();
+			string path = Log.Write(waiting.Concat(Log.ReceivedMail(Log.Accepted("250"))).ToArray());
 
 			show.OnActivate(WizardParameter.Create().Add("Path", path));
+			Assert.True(SpinWait.SpinUntil(() => show.Lines == 5000, 20000));
+			Thread.Sleep(300);
+			show.NextCommand.Execute(null);
 
 			Assert.True(SpinWait.SpinUntil(() => !show.NextCommand.CanExecute(null), 20000));
 			Assert.Equal(System.IO.Path.GetFileName(path), show.CurrentFile);

@@ -83,7 +83,7 @@ namespace QUAREFEN.LogReader
             var replacements = new Dictionary<string, string>
                                {
                                    { "SENT: 220 .* ESMTP", "SENT: 220 ***** ESMTP" },
-                                   { "SENT: 250-.*[nl]", "SENT: 250-*****[nl]" },
+                                   { "SENT: 250-.*\\[nl]", "SENT: 250-*****[nl]" },
                                    { "RECEIVED: EHLO .*", "RECEIVED: EHLO ****" },
                                    { "RECEIVED: AUTH login .*", "RECEIVED: AUTH login ***" },
                                    { "DNS lookup: [^,]+", "DNS lookup: ******" },
