@@ -101,9 +101,7 @@ namespace QUAREFEN.LogReader.Models
 			if (nextCommand != null && !nextCommand.Equals(command, StringComparison.InvariantCultureIgnoreCase)) return CreatableResult.False();
 
 			var message = line.ReceiveMatch.Groups["message"].Value;
-			// The check is reversed here: it passes when nextMessage starts with the matched
-			// message, so an empty message always passes.
-			if (nextMessage != null && !nextMessage.StartsWith(message, StringComparison.InvariantCultureIgnoreCase)) return CreatableResult.False();
+			if (nextMessage != null && !message.StartsWith(nextMessage, StringComparison.InvariantCultureIgnoreCase)) return CreatableResult.False();
 
 			return CreatableResult.True(p => new ReceiveEntry(p, line, commandId, command, message));
 		}

@@ -195,7 +195,7 @@ namespace QUAREFEN.LogReader.Models
 
         public static CreatableResult EndSession(this Line line, string sessionId)
         {
-            if (line.Message.StartsWith($"Ending session {sessionId}"))
+            if (line.Message == $"Ending session {sessionId}" || line.Message.StartsWith($"Ending session {sessionId} "))
             {
                 return CreatableResult.True(p => new UndefinedEntry(p, line));
             }

@@ -290,5 +290,14 @@ namespace QUAREFEN.LogReader.Tests
 			Assert.Equal("Ending session 12 (Simulated by LogReader)", Messages(session).Last());
 			Assert.False(session.IsOpen);
 		}
+
+		[Fact]
+		public void EndLineOfSession12DoesNotEndSession1()
+		{
+			string[] session1 = { Debug("Creating session 1"), Debug("TCP connection started for session 1") };
+			RootEntry session = Single(session1.Concat(ReceivedMail(Accepted("250"))).Concat(new[] { Debug("Ending session 1") }).ToArray());
+
+			Assert.Equal("Ending session 12", Messages(session).Last());
+		}
 	}
 }
