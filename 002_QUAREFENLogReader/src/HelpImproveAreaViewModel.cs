@@ -79,8 +79,9 @@ namespace QUAREFEN.LogReader
 			// The Anonymizer parameter may be absent, in which case the text is sent unchanged.
 			file = parameter.Get<string>("Path");
 			anonymizer = parameter.Get<IAnonymizer>("Anonymizer");
-			// The file is read on a worker task so that large logs do not block the UI.
-			Task.Factory.StartNew(ReadFile);
+			// The file is read on a worker task so that large logs do not block the UI; a failure
+			// is shown in place of the text.
+			Task.Factory.StartNew(ReadFile).ContinueWith(t => Text = t.Exception.GetBaseException().Message, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private void ReadFile()
@@ -103,23 +104,30 @@ namespace QUAREFEN.LogReader
 
 		/// <summary>
 		/// An async void command handler, so exceptions from the request are not returned to the
-		/// caller.
+		/// caller; a failed request is shown as the message.
 		/// </summary>
 		private async void Submit()
 		{
-			using (var client = new HttpClient())
+			try
 			{
-				// The comment goes URL-encoded in the query string, and the log text goes in the
-				// body.
-				var response = await client.PostAsync($"{Settings.Default.FeedbackUrl}?comment={HttpUtility.UrlEncode(Comment)}",
-					new StringContent(Text));
-				var content = await response.Content.ReadAsStringAsync();
-				// The service replies "OK" on success. Any other reply body is shown to the user
-				// as it is.
-				if (content == "OK")
-					Message = Resources.SubmitSuccessfull;
-				else
-					Message = content;
+				using (var client = new HttpClient())
+				{
+					// The comment goes URL-encoded in the query string, and the log text goes in the
+					// body.
+					var response = await client.PostAsync($"{Settings.Default.FeedbackUrl}?comment={HttpUtility.UrlEncode(Comment)}",
+						new StringContent(Text));
+					var content = await response.Content.ReadAsStringAsync();
+					// The service replies "OK" on success. Any other reply body is shown to the user
+					// as it is.
+					if (content == "OK")
+						Message = Resources.SubmitSuccessfull;
+					else
+						Message = content;
+				}
+			}
+			catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
+			{
+				Message = e.GetBaseException().Message;
 			}
 		}
 	}

@@ -128,7 +128,7 @@ namespace QUAREFEN.LogReader
 				this.MaxLines = long.MaxValue;
 			else
 				this.MaxLines += linesCount;
-			if (!this.isRunning)
+			if (this.readTask == null || this.readTask.IsCompleted)
 				this.InternalReadAsyn();
 		}
 
@@ -137,7 +137,7 @@ namespace QUAREFEN.LogReader
 		/// </summary>
 		private void InternalReadAsyn()
 		{
-			Task.Factory.StartNew(InternalRead);
+			this.readTask = Task.Factory.StartNew(InternalRead);
 		}
 
 		private void InternalRead()
@@ -146,9 +146,15 @@ namespace QUAREFEN.LogReader
 				throw new InvalidOperationException("Read already running");
 			this.stopwatch.Start();
 			this.isRunning = true;
-			OnRead();
-			this.stopwatch.Stop();
-			this.isRunning = false;
+			try
+			{
+				OnRead();
+			}
+			finally
+			{
+				this.stopwatch.Stop();
+				this.isRunning = false;
+			}
 		}
 
 		/// <summary>
@@ -164,8 +170,9 @@ namespace QUAREFEN.LogReader
 			Entries.Close();
 			this.Refresh();
 			// Replaces the last one-second sample with the average rate, for example 5000 lines in
-			// 2.5 s gives 2000.
-			this.LinesPerSecond = (int) Math.Round(Lines / ReadTime);
+			// 2.5 s gives 2000, once any read time was measured.
+			if (ReadTime > 0)
+				this.LinesPerSecond = (int) Math.Round(Lines / ReadTime);
 			IsClosed = true;
 			Closed?.Invoke(this, EventArgs.Empty);
 		}
@@ -176,6 +183,7 @@ namespace QUAREFEN.LogReader
 
 		private long lines;
 		private bool isRunning;
+		private Task readTask;
 		private long linesPerSecond;
 
 		private readonly Timer timer;

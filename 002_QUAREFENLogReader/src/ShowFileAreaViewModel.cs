@@ -154,14 +154,14 @@ namespace QUAREFEN.LogReader
         }
 
         /// <summary>
-        /// Passes the full path and the current language's anonymizer to the next step; requires
-        /// that a language was found.
+        /// Passes the full path and the current language's anonymizer to the next step; with no
+        /// language found, no anonymizer is passed.
         /// </summary>
         void HelpImprove()
         {
             WizardParameter parameter = WizardParameter.Create()
                 .Add("Path", fileName)
-                .Add("Anonymizer", currentLanguage.GetAnonymizer());
+                .Add("Anonymizer", currentLanguage?.GetAnonymizer());
             GoToNextStep(parameter);
         }
 
@@ -181,15 +181,15 @@ namespace QUAREFEN.LogReader
         }
 
         /// <summary>
-        /// Keeps Entries in step with Root.Entries: removals match by model, and a non-root entry
-        /// is wrapped in its own RootEntry.
+        /// Keeps Entries in step with Root.Entries: removals match by model or by the entry a
+        /// wrapper holds, and a non-root entry is wrapped in its own RootEntry.
         /// </summary>
         void OnEntriesCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
             if (args.OldItems != null)
             {
-                args.OldItems.OfType<RootEntry>()
-                    .ForEach(entry => Entries.Remove(Entries.FirstOrDefault(x => x.ToModel().Equals(entry))));
+                args.OldItems.OfType<Entry>()
+                    .ForEach(entry => Entries.Remove(Entries.FirstOrDefault(x => x.ToModel().Equals(entry) || x.ToModel().Entries.Contains(entry))));
             }
             if(args.NewItems != null)
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using QUAREFEN.LogReader.Models;
 using Xunit;
 
 namespace QUAREFEN.LogReader.Tests
@@ -104,6 +106,31 @@ namespace QUAREFEN.LogReader.Tests
 			foreach (string next in branch)
 				Assert.True(queue.Next(next).Success, next);
 			Takes(queue, "z");
+		}
+
+		class TextLine : Line
+		{
+		}
+
+		class ElseEntry : Entry
+		{
+			public ElseEntry(Entry parent) : base(parent)
+			{
+				Next.If(l => l.StartsWith("a")).Then().Else();
+				Next.Require(l => l.StartsWith("b"));
+			}
+		}
+
+		[Fact]
+		public void AnEntrysElseTakesTheLineAndCreatesNoEntry()
+		{
+			var list = new EntryList();
+			list.Entries.Add(new ElseEntry(list));
+
+			Assert.True(list.IsNext(new TextLine { Message = "x" }));
+			Assert.True(list.IsNext(new TextLine { Message = "b" }));
+			Assert.Empty(list.PendingEntries);
+			Assert.Equal("b", list.Entries.Single().Entries.OfType<UndefinedEntry>().Single().Lines.Single().Message);
 		}
 
 		[Fact]

@@ -26,6 +26,17 @@ namespace QUAREFEN.LogReader.Tests
 		}
 
 		[Fact]
+		public void MissingFileShowsTheError()
+		{
+			var help = new HelpImproveAreaViewModel();
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+			help.OnActivate(WizardParameter.Create().Add("Path", path).Add("Anonymizer", new Language().GetAnonymizer()));
+
+			Assert.True(SpinWait.SpinUntil(() => help.Text.Contains(path), 20000));
+		}
+
+		[Fact]
 		public void SubmitPostsToTheFeedbackServer()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -33,9 +44,9 @@ namespace QUAREFEN.LogReader.Tests
 			string address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
 			listener.Stop();
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			var help = new HelpImproveAreaViewModel { Text = "the log", Comment = "a line was missed" };
 			using (new FeedbackServer(address, folder))
 			{
-				var help = new HelpImproveAreaViewModel { Text = "the log", Comment = "a line was missed" };
 				Settings.Default["FeedbackUrl"] = address + "Feedback/Submit";
 
 				help.SubmitCommand.Execute(null);
@@ -50,6 +61,11 @@ namespace QUAREFEN.LogReader.Tests
 
 				Assert.True(SpinWait.SpinUntil(() => help.Message == "Unknown path", 20000));
 			}
+			// The server is gone: the failure is shown, not thrown.
+			help.SubmitCommand.Execute(null);
+
+			Assert.True(SpinWait.SpinUntil(() => help.Message != "Unknown path", 20000));
+			Assert.NotEqual(Resources.SubmitSuccessfull, help.Message);
 		}
 	}
 }

@@ -50,5 +50,18 @@ namespace QUAREFEN.LogReader.Tests
 			Assert.Equal(System.IO.Path.GetFileName(path), show.CurrentFile);
 			Assert.Same(menu, shell.Menu);
 		}
+
+		[Fact]
+		public void FileNoLanguageReadsGoesToHelpImproveUnchanged()
+		{
+			LogReaderAreaViewModel shell = ViewTests.Shell();
+			string path = Write("not a log line 10.0.0.1");
+
+			ChooseInDialog(((OpenFileAreaViewModel)shell.Content).Files[0], path);
+			((ShowFileAreaViewModel)shell.Content).HelpImproveCommand.Execute(null);
+
+			var help = Assert.IsType<HelpImproveAreaViewModel>(shell.Content);
+			Assert.True(SpinWait.SpinUntil(() => help.Text.StartsWith("not a log line 10.0.0.1"), 20000));
+		}
 	}
 }

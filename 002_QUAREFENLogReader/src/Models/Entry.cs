@@ -133,9 +133,9 @@ namespace QUAREFEN.LogReader.Models
             Parent = parent;
             Entries = ObservableCollectionExtension.Create<Entry>();
 
-            // Defaults shared by both queues: the closed result builds nothing and is not added to
-            // the parent.
-            var closed = CreatableResult.True(x => null, false, true);
+            // Defaults shared by both queues: the closed result builds nothing and is added neither
+            // to the parent nor to the pending entries.
+            var closed = CreatableResult.True(x => null, false, false);
             var failed = CreatableResult.False();
             Next = new DecisionQueue<Line, CreatableResult>(closed, failed);
             OutOfOrder = new DecisionQueue<Line, CreatableResult>(closed, failed);
