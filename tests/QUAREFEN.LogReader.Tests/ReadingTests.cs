@@ -49,7 +49,7 @@ namespace QUAREFEN.LogReader.Tests
 			Assert.Equal(2000, reader.Lines);
 			Assert.False(reader.IsClosed);
 			reader.Next(long.MaxValue);
-			Assert.True(SpinWait.SpinUntil(() => reader.IsClosed, 20000));
+			Assert.True(SpinWait.SpinUntil(() => closed == 1, 20000));
 			reader.Close();
 
 			Assert.Equal(2500, reader.Lines);
