@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Web;
 using QUAREFEN.Core.Client;
 using QUAREFEN.Core.Client.Area;
+using QUAREFEN.LogReader.Helper;
 using QUAREFEN.LogReader.Properties;
 
 namespace QUAREFEN.LogReader
@@ -77,8 +78,8 @@ namespace QUAREFEN.LogReader
 		{
 			base.OnActivate(parameter);
 			// The Anonymizer parameter may be absent, in which case the text is sent unchanged.
-			file = parameter.Get<string>("Path");
-			anonymizer = parameter.Get<IAnonymizer>("Anonymizer");
+			file = parameter.Get<string>(ParameterName.Path);
+			anonymizer = parameter.Get<IAnonymizer>(ParameterName.Anonymizer);
 			// The file is read on a worker task so that large logs do not block the UI; a failure
 			// is shown in place of the text.
 			Task.Factory.StartNew(ReadFile).ContinueWith(t => Text = t.Exception.GetBaseException().Message, TaskContinuationOptions.OnlyOnFaulted);
@@ -99,7 +100,7 @@ namespace QUAREFEN.LogReader
 
 		private void Back()
 		{
-			GoToPreviousStep(WizardParameter.Create().Add("Path", file));
+			GoToPreviousStep(WizardParameter.Create().Add(ParameterName.Path, file));
 		}
 
 		/// <summary>

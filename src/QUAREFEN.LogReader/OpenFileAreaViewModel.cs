@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using QUAREFEN.Core.Client;
 using QUAREFEN.Core.Client.Area;
+using QUAREFEN.LogReader.Helper;
 
 namespace QUAREFEN.LogReader
 {
@@ -41,7 +42,7 @@ namespace QUAREFEN.LogReader
 		private void OnFileOpened(object sender, EventArgs eventArgs)
 		{
 			var s = (OpenFileViewModel)sender;
-			GoToNextStep(WizardParameter.Create().Add("Path", s.Path));
+			GoToNextStep(WizardParameter.Create().Add(ParameterName.Path, s.Path));
 		}
 	}
 }

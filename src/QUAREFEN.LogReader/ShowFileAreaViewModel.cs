@@ -2,6 +2,7 @@ using QUAREFEN.LogReader.Models;
 using QUAREFEN.Core;
 using QUAREFEN.Core.Client;
 using QUAREFEN.Core.Client.Area;
+using QUAREFEN.LogReader.Helper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -90,7 +91,7 @@ namespace QUAREFEN.LogReader
         public override void OnActivate(WizardParameter parameter)
         {
             base.OnActivate(parameter);
-            string path = parameter.Get<string>("Path");
+            string path = parameter.Get<string>(ParameterName.Path);
             Open(path);
         }
 
@@ -160,8 +161,8 @@ namespace QUAREFEN.LogReader
         void HelpImprove()
         {
             WizardParameter parameter = WizardParameter.Create()
-                .Add("Path", fileName)
-                .Add("Anonymizer", currentLanguage?.GetAnonymizer());
+                .Add(ParameterName.Path, fileName)
+                .Add(ParameterName.Anonymizer, currentLanguage?.GetAnonymizer());
             GoToNextStep(parameter);
         }
 

@@ -137,7 +137,7 @@ namespace QUAREFEN.LogReader
                 {
                     // Entries that are neither AddToParent nor Pending must attach themselves in
                     // their own constructor, as BlockedEntry does.
-                    var newEntry = result.Create((Entry) this.Entries);
+                    var newEntry = result.Create(this.Entries);
                     if (result.AddToParent)
                     {
                         this.Entries.Entries.Add(newEntry);
