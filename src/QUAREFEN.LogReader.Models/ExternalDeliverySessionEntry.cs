@@ -101,7 +101,7 @@ namespace QUAREFEN.LogReader.Models
             // A read failure can show up at any point in the session, so it is matched out of
             // order and then waits only for the session end.
             OutOfOrder
-                .If(l => l.ReadFaild(Id).OnSuccess(x => ToFailed()))
+                .If(l => l.ReadFailed(Id).OnSuccess(x => ToFailed()))
                 .Then
                 (
                     x => { x.Require(l => l.EndSession(Id)); }

@@ -69,11 +69,11 @@ namespace QUAREFEN.LogReader.Models
             // These lines may appear at any point in the session, outside the order set up in
             // Next.
             this.OutOfOrder
-                .If(l => l.ReadFaild(session.Id).OnSuccess(x => this.ToFailed()))
+                .If(l => l.ReadFailed(session.Id).OnSuccess(x => this.ToFailed()))
                     .Then()
                 .ElseIf(l => l.Imap().Sent(session.Id, null, "BAD Unknown or NULL command")
                                 .OnSuccess(x => this.ToBadSequence()))
-                    .Then(x => x.Require(l => l.ReadFaild(session.Id)))
+                    .Then(x => x.Require(l => l.ReadFailed(session.Id)))
                 .ElseIf(l => l.Imap().Timeout(session.Id)
                                 .OnSuccess(this.ToTimeout))
                     .Then(x => x.Require(l => l.Imap().SentImap(session.Id, null, "BYE")),

@@ -38,11 +38,11 @@ namespace QUAREFEN.LogReader.Models
             this.Next.Require(l => l.Pop().SentPop(session.Id, "POP3"));
 
             this.OutOfOrder
-                .If(l => l.ReadFaild(session.Id).OnSuccess(x => this.ToFailed()))
+                .If(l => l.ReadFailed(session.Id).OnSuccess(x => this.ToFailed()))
                     .Then()
                 .ElseIf(l => l.Pop().SentPopError(session.Id, "Invalid command in current state")
                                 .OnSuccess(this.ToBadCommand))
-                    .Then(x => x.Require(l => l.ReadFaild(session.Id)))
+                    .Then(x => x.Require(l => l.ReadFailed(session.Id)))
                 .ElseIf(l => l.Pop().Receive(session.Id, "QUIT")
                                 .OnSuccess(this.ToAborted))
                     .Then(x => x.Require(l => l.Pop().SentPop(session.Id, "POP3")));

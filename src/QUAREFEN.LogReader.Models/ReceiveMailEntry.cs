@@ -67,7 +67,7 @@ namespace QUAREFEN.LogReader.Models
 			// A read failure for this session may appear anywhere, not just at its place in the
 			// sequence.
 			this.OutOfOrder
-				.If(l => l.ReadFaild(session.Id).OnSuccess(x => ToFailed()))
+				.If(l => l.ReadFailed(session.Id).OnSuccess(x => ToFailed()))
 				.Then(x => x.Optional(l => l.StartsWith("Deleting message file")));
 
 			this.Title = "Receive mail from " + this.From;

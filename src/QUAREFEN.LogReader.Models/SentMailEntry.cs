@@ -68,7 +68,7 @@ namespace QUAREFEN.LogReader.Models
                     // and the DATA transfer and delivery task follow.
                     x.If(l => l.Smtp().SentSmtp(session.Id, "550").OnSuccess(ToDeliveryNotAllowed)).
                         Then(x2 => x2.Require(l => l.StartsWith("AWStats::LogDeliveryFailure")),
-                             x2 => x2.Optional(l => l.ReadFaild(session.Id)),
+                             x2 => x2.Optional(l => l.ReadFailed(session.Id)),
                              x2 => x2.Require(l => l.StartsWith("Deleting message file"))).
                         ElseIf(l => l.Smtp().SentSmtp(session.Id, "250").OnSuccess(ToSuccess)).
                         Then(x2 => x2.Require(l => l.Smtp().ReceiveSmtp(session.Id, "DATA")),

@@ -38,7 +38,7 @@ namespace QUAREFEN.LogReader.Models
             // An early end line closes the session as undisclosed; a read failure must still be
             // followed by its end line.
             OutOfOrder.If(l => l.EndSession(Id).OnSuccess(ToUndisclosed)).Then().
-                ElseIf(l => l.ReadFaild(Id).OnSuccess(x =>
+                ElseIf(l => l.ReadFailed(Id).OnSuccess(x =>
                 {
                     ToFailed();
                 })).Then(x =>
@@ -224,7 +224,7 @@ namespace QUAREFEN.LogReader.Models
             return CreatableResult.False();
         }
 
-        public static CreatableResult ReadFaild(this Line line, string sessionId)
+        public static CreatableResult ReadFailed(this Line line, string sessionId)
         {
             Match match = ReadFailedRegex.Match(line.Message);
             if (!match.Success)

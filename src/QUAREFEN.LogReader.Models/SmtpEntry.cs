@@ -53,13 +53,13 @@ namespace QUAREFEN.LogReader.Models
             OutOfOrder.If(l => l.Smtp().SentSmtp(session.Id, "503").OnSuccess(x => ToBadSequence())).
                 Then(x =>
                     {
-                        x.Require(l => l.ReadFaild(session.Id));
+                        x.Require(l => l.ReadFailed(session.Id));
                     }).
                 ElseIf(l => l.Smtp().ReceiveSmtp(session.Id, "HELP").OnSuccess(x => ToHelp())).
                 Then(x => x.Require(l => l.Smtp().SentSmtp(session.Id, "211")),
                      x => x.Require(l => l.Smtp().ReceiveSmtp(session.Id, "QUIT")),
                      x => x.Require(l => l.Smtp().SentSmtp(session.Id, "221"))).
-                ElseIf(l => l.ReadFaild(session.Id).OnSuccess(x => ToFailed())).Then();
+                ElseIf(l => l.ReadFailed(session.Id).OnSuccess(x => ToFailed())).Then();
 
             // The line that created this entry must match the first step; otherwise the
             // constructor throws.

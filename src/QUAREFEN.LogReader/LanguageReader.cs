@@ -109,7 +109,7 @@ namespace QUAREFEN.LogReader
 		{
 			this.stopwatch.Reset();
 			this.timer.Start();
-			InternalReadAsyn();
+			InternalReadAsync();
 			return Entries;
 		}
 
@@ -129,13 +129,13 @@ namespace QUAREFEN.LogReader
 			else
 				this.MaxLines += linesCount;
 			if (this.readTask == null || this.readTask.IsCompleted)
-				this.InternalReadAsyn();
+				this.InternalReadAsync();
 		}
 
 		/// <summary>
 		/// Runs on a worker task, so property-change notifications come from background threads.
 		/// </summary>
-		private void InternalReadAsyn()
+		private void InternalReadAsync()
 		{
 			this.readTask = Task.Factory.StartNew(InternalRead);
 		}
